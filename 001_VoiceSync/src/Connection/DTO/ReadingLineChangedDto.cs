@@ -1,0 +1,14 @@
+using System.Text.Json.Nodes;
+using System.Text.Json.Serialization;
+
+namespace VoiceSync.Connection.DTO; 
+
+/// <summary>
+/// Outgoing message; responseType says how to read the free-form payload.
+/// </summary>
+public record ReadingLineChangedDto(
+    [property: JsonPropertyName("responseType")]
+    Request ResponseType,
+    [property: JsonPropertyName("payload")]
+    JsonObject Payload
+);

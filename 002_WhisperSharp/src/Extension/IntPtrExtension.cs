@@ -1,0 +1,23 @@
+using System.Runtime.InteropServices;
+using System.Text;
+
+namespace WhisperSharp.Extension;
+
+public static class IntPtrExtension
+{
+    /// <summary>
+    /// The source must point at a NUL-terminated buffer. It is scanned byte by byte, so multibyte
+    /// UTF-8 is preserved. An empty string gives "".
+    /// </summary>
+    public static string ToUtf8String(this IntPtr source)
+    {
+        var l = 0;
+        while (Marshal.ReadByte(source, l) != 0)
+        {
+            l++;
+        }
+        var buf = new byte[l];
+        Marshal.Copy(source, buf, 0, buf.Length);
+        return Encoding.UTF8.GetString(buf);
+    }
+}
