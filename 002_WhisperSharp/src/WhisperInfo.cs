@@ -1,6 +1,7 @@
 namespace WhisperSharp
 {
     using WhisperSharp.Exception;
+    using WhisperSharp.Extension;
     using WhisperSharp.LibraryLoader;
     using WhisperSharp.Native;
 
@@ -23,7 +24,7 @@ namespace WhisperSharp
                 throw new WhisperLoadLibraryException(NativeLibraryLoader.LibraryLoaded.Value.ErrorMessage);
             }
 
-            return Whisper.whisper_print_system_info();
+            return Whisper.whisper_print_system_info().ToUtf8String();
         }
     }
 }

@@ -23,6 +23,31 @@ namespace WhisperSharp
         private static Func<bool> ShouldAbortCallback { get; set; }
 
         /// <summary>
+        /// Takes whisper's greedy defaults for the given language and registers this class's
+        /// abort and segment callbacks with them.
+        /// </summary>
+        /// <exception cref="WhisperParameterCreationException">whisper gave no default parameters.</exception>
+        internal unsafe WhisperProcessor(string language, IntPtr context)
+        {
+            Context = context;
+            Language = language;
+
+            var paramsPtr = Whisper.whisper_full_default_params_by_ref(WhisperSamplingStrategy.Greedy);
+            if (paramsPtr == IntPtr.Zero)
+            {
+                throw new WhisperParameterCreationException("Could not create the default parameters");
+            }
+
+            var parameters = Marshal.PtrToStructure<WhisperFullParams>(paramsPtr);
+            Whisper.whisper_free_params(paramsPtr);
+
+            parameters.language = language;
+            parameters.abort_callback = (IntPtr)(delegate* unmanaged[Cdecl]<byte>)&AbortCallback;
+            parameters.new_segment_callback = (IntPtr)(delegate* unmanaged[Cdecl]<nint, nint, int, void>)&SegmentCallback;
+            WhisperParameters = parameters;
+        }
+
+        /// <summary>
         /// C++ Callback for Abortion.
         /// </summary>
         /// <returns>
@@ -190,8 +215,9 @@ namespace WhisperSharp
         {
             this.SetPcmToMel(audio, state);
 
-            // One slot per language id; the native call fills in a probability for each.
-            float[] probabilities = new float[Whisper.whisper_lang_max_id()];
+            // One slot per language id, 0 to whisper_lang_max_id(); the native call fills in a
+            // probability for each.
+            float[] probabilities = new float[Whisper.whisper_lang_max_id() + 1];
             GCHandle handle = GCHandle.Alloc(probabilities, GCHandleType.Pinned);
             IList<LanguageProbability> result = new List<LanguageProbability>();
             try
@@ -240,7 +266,7 @@ namespace WhisperSharp
         {
             this.SetPcmToMel(audio, state);
 
-            float[] probabilities = new float[Whisper.whisper_lang_max_id()];
+            float[] probabilities = new float[Whisper.whisper_lang_max_id() + 1];
             GCHandle handle = GCHandle.Alloc(probabilities, GCHandleType.Pinned);
             try
             {

@@ -4,7 +4,6 @@ namespace WhisperSharp
     using System.Threading.Tasks;
 
     using WhisperSharp.Exception;
-    using WhisperSharp.LanguageHelpers;
     using WhisperSharp.LibraryLoader;
     using WhisperSharp.Native;
     using WhisperSharp.OpenVINO;

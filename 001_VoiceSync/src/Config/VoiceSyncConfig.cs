@@ -29,6 +29,11 @@ public class VoiceSyncConfig
 
 	public string VoiceSyncModelName => Path.Combine(VoiceSyncModelDirectory, VoiceSyncModel.ToModelName());
 
+	/// <summary>
+	/// Base address the model files are downloaded from, by their ToModelName names.
+	/// </summary>
+	public string VoiceSyncModelDownloadAddress { get; set; } = "https://huggingface.co/ggerganov/whisper.cpp/resolve/main/";
+
 	public const float ModelLanguageChangeProbabilityThreshold = 0.95f;
 	public const int DefaultSampleRate = 16000;
 	public const int DefaultBufferLengthInSeconds = 3;

@@ -19,7 +19,7 @@ internal static partial class LogMessages
     internal static void LogMatchingResult(this ILogger logger, MatchResult result)
     {
         // If result is null, reading Type throws here, because there is no null check.
-        if (result.Type == VoiceSync.Types.MatchResult.MatchType.Token)
+        if (result.Type == MatchingType.Token)
         {
             logger.LogTokenMatchingResult(result.Value, result.Index, result.Score);
             return;

@@ -78,6 +78,9 @@ internal static partial class LogMessages
     
     [LoggerMessage(LogLevel.Information, SkipEnabledCheck = true, Message = "Download of CoreML encoder completed")]
     internal static partial void LogFinishCoreMlEncoderDownload(this ILogger logger);
+
+    [LoggerMessage(LogLevel.Information, SkipEnabledCheck = true, Message = "Benchmark on {device} took {elapsed} and transcribed: {text}")]
+    internal static partial void LogBenchmarkResult(this ILogger logger, string device, TimeSpan elapsed, string text);
     
     /// <summary>
     /// Both flags are logged together so a wake-up can be traced to cancellation, a microphone

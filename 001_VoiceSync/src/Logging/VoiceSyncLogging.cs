@@ -15,18 +15,19 @@ using Log = Serilog.Log;
 namespace VoiceSync.Logging;
 
 /// <summary>
-/// Sets up the Serilog pipeline and writes a startup summary; only Windows and macOS are handled.
+/// Sets up the Serilog pipeline and writes a startup summary; Windows, macOS and Linux are handled.
 /// </summary>
 public static class VoiceSyncLogging
 {
     private enum SupportedPlatform
     {
         Windows,
-        MacOS
+        MacOS,
+        Linux
     }
 
     /// <summary>
-    /// Throws PlatformNotSupportedException on any OS other than Windows or macOS, so every caller
+    /// Throws PlatformNotSupportedException on any OS other than Windows, macOS or Linux, so every caller
     /// that resolves the log directory fails there too.
     /// </summary>
     private static SupportedPlatform GetPlatform()
@@ -36,12 +37,14 @@ public static class VoiceSyncLogging
             ? SupportedPlatform.Windows
             : RuntimeInformation.IsOSPlatform(OSPlatform.OSX)
                 ? SupportedPlatform.MacOS
-                : throw new PlatformNotSupportedException($"Unsupported OS platform, architecture: {RuntimeInformation.OSArchitecture}");
+                : RuntimeInformation.IsOSPlatform(OSPlatform.Linux)
+                    ? SupportedPlatform.Linux
+                    : throw new PlatformNotSupportedException($"Unsupported OS platform, architecture: {RuntimeInformation.OSArchitecture}");
     }
 
     /// <summary>
-    /// On macOS logs go under the user's Library/Logs folder; on Windows they go in a logs folder
-    /// under the VoiceSync directory.
+    /// On macOS logs go under the user's Library/Logs folder; on Windows and Linux they go in a
+    /// logs folder under the VoiceSync directory.
     /// </summary>
     private static string GetLogDirectory()
     {

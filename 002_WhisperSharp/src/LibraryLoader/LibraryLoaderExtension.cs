@@ -8,7 +8,8 @@ public static class LibraryLoaderExtension
     internal enum SupportedPlatform
     {
         Windows,
-        MacOS
+        MacOS,
+        Linux
     }
 
     /// <summary>
@@ -22,6 +23,8 @@ public static class LibraryLoaderExtension
             SupportedPlatform.Windows :
         RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ?
             SupportedPlatform.MacOS:
+        RuntimeInformation.IsOSPlatform(OSPlatform.Linux) ?
+            SupportedPlatform.Linux :
         throw new PlatformNotSupportedException($"Unsupported OS platform, architecture: {RuntimeInformation.OSArchitecture}");
 
         return platform;
@@ -32,6 +35,7 @@ public static class LibraryLoaderExtension
     {
         SupportedPlatform.Windows => $"{libraryName}.dll",
         SupportedPlatform.MacOS => $"lib{libraryName}.dylib",
+        SupportedPlatform.Linux => $"lib{libraryName}.so",
         _ => throw new PlatformNotSupportedException($"Unsupported OS platform: {RuntimeInformation.OSArchitecture}"),
     };
 

@@ -9,10 +9,12 @@ public class NativeLibraryLoader
 {
     /// <summary>
     /// These base names get platform prefixes and suffixes, for example "whisper" becomes
-    /// whisper.dll or libwhisper.dylib.
+    /// whisper.dll, libwhisper.dylib or libwhisper.so.
     /// </summary>
     private const string WhisperLibraryName = "whisper";
     private const string GgmlLibraryName = "ggml";
+    private const string GgmlBaseLibraryName = "ggml-base";
+    private const string GgmlCpuLibraryName = "ggml-cpu";
     private const string CoreMLLibraryAddition = "coreml";
 
     public static string LibraryDirectory { get; set; } = string.Empty;
@@ -50,6 +52,7 @@ public class NativeLibraryLoader
         {
             LibraryLoaderExtension.SupportedPlatform.Windows => new WindowsLibraryLoader(),
             LibraryLoaderExtension.SupportedPlatform.MacOS => new MacOsLibraryLoader(),
+            LibraryLoaderExtension.SupportedPlatform.Linux => new LinuxLibraryLoader(),
             _ => throw new PlatformNotSupportedException("Current platform is not supported")
         };
     }
@@ -81,6 +84,22 @@ public class NativeLibraryLoader
 
     internal LoadResult LoadNativeLibrary()
     {
+        // On Linux ggml comes split in parts whose file names are not their sonames, so each part
+        // is opened by path before the part that links against it.
+        if (LibraryLoaderExtension.GetPlatform() == LibraryLoaderExtension.SupportedPlatform.Linux)
+        {
+            foreach (var part in new[] { GgmlBaseLibraryName, GgmlCpuLibraryName })
+            {
+                var libPartInfo = FindFile(part.GetPlatformSpecificLibraryName());
+                Logging.WhisperLogMessages.LogLoadLibrary(Logging.WhisperLogging.Instance.Logger, libPartInfo.FullName);
+                var partResult = LibraryLoader.OpenLibrary(libPartInfo.FullName);
+                if (!partResult.IsSuccess)
+                {
+                    return partResult;
+                }
+            }
+        }
+
         var libGGMLInfo =
             FindFile(GgmlLibraryName.GetPlatformSpecificLibraryName());
         Logging.WhisperLogMessages.LogLoadLibrary(Logging.WhisperLogging.Instance.Logger, libGGMLInfo.FullName);

@@ -54,6 +54,18 @@ internal static class Whisper
     );
 
     /// <summary>
+    /// Returns a native context params block that must be released with
+    /// whisper_free_context_params once it has been copied into a WhisperContextParams.
+    /// </summary>
+    [DllImport(LibraryName, CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern IntPtr whisper_context_default_params_by_ref();
+
+    [DllImport(LibraryName, CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
+    internal static extern void whisper_free_context_params(
+        IntPtr paramsPtr
+    );
+
+    /// <summary>
     /// The params struct is passed by value, so the field layout and order must match the native
     /// struct exactly. nSamples must not exceed samples.Length.
     /// </summary>
@@ -106,10 +118,11 @@ internal static class Whisper
     );
 
     /// <summary>
-    /// The string return is marshalled by the runtime, which takes ownership of the native buffer.
+    /// Returns a pointer into whisper's static buffer, which must not be freed; read it with
+    /// ToUtf8String.
     /// </summary>
     [DllImport(LibraryName, CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-    internal static extern string whisper_print_system_info();
+    internal static extern IntPtr whisper_print_system_info();
 
     [DllImport(LibraryName, CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
     internal static extern int whisper_ctx_init_openvino_encoder(
@@ -194,10 +207,10 @@ internal enum GgmlLogLevel
     /// reported.
     /// </summary>
     None = 0,
-    Info = 1,
-    Warn = 2,
-    Error = 3,
-    Debug = 4,
+    Debug = 1,
+    Info = 2,
+    Warn = 3,
+    Error = 4,
     Cont = 5,
 }
 
@@ -306,6 +319,8 @@ internal struct WhisperFullParams
     // these are prepended to any existing text context from a previous call
         [MarshalAs(UnmanagedType.LPStr)]
         internal string initial_prompt;
+    [MarshalAs(UnmanagedType.I1)]
+    internal bool carry_initial_prompt; // keep the initial prompt in front of every decoding window
     internal IntPtr prompt_tokens; // use whisper_tokenize() to convert text to tokens (const whisper_token *)
     internal int prompt_n_tokens; // number of tokens in prompt_tokens
 
@@ -366,6 +381,63 @@ internal struct WhisperFullParams
     internal nuint n_grammar_rules;
     internal nuint i_start_rule;
     internal float grammar_penalty;
+
+    // voice activity detection
+    [MarshalAs(UnmanagedType.I1)]
+    internal bool vad;
+    internal IntPtr vad_model_path; // const char *
+    internal WhisperVadParams vad_params;
+}
+
+/// <summary>
+/// <c>struct whisper_vad_params</c>
+/// </summary>
+[StructLayout(LayoutKind.Sequential)]
+internal struct WhisperVadParams
+{
+    internal float threshold;
+    internal int min_speech_duration_ms;
+    internal int min_silence_duration_ms;
+    internal float max_speech_duration_s;
+    internal int speech_pad_ms;
+    internal float samples_overlap;
+}
+
+/// <summary>
+/// <c>struct whisper_context_params</c>
+/// </summary>
+[StructLayout(LayoutKind.Sequential)]
+internal struct WhisperContextParams
+{
+    [MarshalAs(UnmanagedType.I1)]
+    internal bool use_gpu;
+    [MarshalAs(UnmanagedType.I1)]
+    internal bool flash_attn;
+    internal int gpu_device; // CUDA device
+
+    // [EXPERIMENTAL] token-level timestamps with DTW
+    [MarshalAs(UnmanagedType.I1)]
+    internal bool dtw_token_timestamps;
+    internal WhisperAlignmentHeadsPreset dtw_aheads_preset;
+    internal int dtw_n_top;
+    internal WhisperAheads dtw_aheads;
+    internal nuint dtw_mem_size; // size_t
+
+    /// <summary>
+    /// Copies whisper's defaults and frees the native block they came in.
+    /// </summary>
+    internal static WhisperContextParams GetDefault()
+    {
+        var paramsPtr = Whisper.whisper_context_default_params_by_ref();
+        try
+        {
+            return Marshal.PtrToStructure<WhisperContextParams>(paramsPtr);
+        }
+        finally
+        {
+            Whisper.whisper_free_context_params(paramsPtr);
+        }
+    }
 }
 
 [StructLayout(LayoutKind.Sequential)]

@@ -1,5 +1,3 @@
-using VoiceSync.Connection.Messages;
-
 namespace VoiceSync.Connection.DTO;
 
 public static class MethodExtension

@@ -8,7 +8,7 @@ namespace VoiceSync.Connection.DTO;
 /// </summary>
 public record ReadingLineChangedDto(
     [property: JsonPropertyName("responseType")]
-    Request ResponseType,
+    ResponseType ResponseType,
     [property: JsonPropertyName("payload")]
     JsonObject Payload
 );
