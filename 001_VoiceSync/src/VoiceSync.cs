@@ -37,7 +37,15 @@ public class VoiceSync(ICameraHubBroker broker, IVoiceSyncStateMachine stateMach
                     // The broker's token is cancelled when the hub closes the connection.
                     while (!broker.CancellationToken.IsCancellationRequested)
                     {
-                        await stateMachine.Idle(shutdown.Token);
+                        try
+                        {
+                            await stateMachine.Idle(shutdown.Token);
+                        }
+                        catch (OperationCanceledException) when (!shutdown.IsCancellationRequested)
+                        {
+                            // The state machine was cancelled by the closed connection, or by a
+                            // stopped part of its own; the loop condition tells which.
+                        }
                     }
                     logger.LogConnectionHasBeenClosed();
                 }
@@ -45,10 +53,6 @@ public class VoiceSync(ICameraHubBroker broker, IVoiceSyncStateMachine stateMach
                 {
                     logger.LogCameraHubConnectionIssue();
                     await Task.Delay(ReconnectPause, shutdown.Token);
-                }
-                catch (OperationCanceledException) when (!shutdown.IsCancellationRequested)
-                {
-                    logger.LogConnectionHasBeenClosed();
                 }
             }
         }

@@ -19,14 +19,16 @@ public static class GgmlModelWriter
     private const int FftBins = 201;
     private const int TextTokens = 50257;
 
-    public static byte[] Create(int seed = 1)
+    /// <param name="seed">Seed of the random weights.</param>
+    /// <param name="tokenFormat">The text of token i, with {0} for i; what a transcription is made of.</param>
+    public static byte[] Create(int seed = 1, string tokenFormat = " w{0}")
     {
         using var memory = new MemoryStream();
-        Write(memory, seed);
+        Write(memory, seed, tokenFormat);
         return memory.ToArray();
     }
 
-    public static void Write(Stream output, int seed = 1)
+    public static void Write(Stream output, int seed = 1, string tokenFormat = " w{0}")
     {
         var random = new Random(seed);
         using var writer = new BinaryWriter(output, System.Text.Encoding.UTF8, leaveOpen: true);
@@ -47,7 +49,7 @@ public static class GgmlModelWriter
         writer.Write(TextTokens);
         for (var i = 0; i < TextTokens; i++)
         {
-            var token = System.Text.Encoding.UTF8.GetBytes(i switch { 0 => " ", 1 => " -", 2 => " '", _ => $" w{i}" });
+            var token = System.Text.Encoding.UTF8.GetBytes(i switch { 0 => " ", 1 => " -", 2 => " '", _ => string.Format(tokenFormat, i) });
             writer.Write((uint)token.Length);
             writer.Write(token);
         }
