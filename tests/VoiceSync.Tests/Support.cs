@@ -33,14 +33,16 @@ internal static class TestEnvironment
     public static string ModelDirectory => Path.GetDirectoryName(ModelFile.Value)!;
 
     /// <summary>
-    /// The user's configuration folder, as it was before the tests moved it.
+    /// The user's configuration folder, as it was before the tests moved it; the programs they
+    /// start, such as paplay, get it back.
     /// </summary>
-    private static string? UserConfigHome { get; set; }
+    private static string UserConfigHome { get; set; } = string.Empty;
 
     [ModuleInitializer]
     internal static void Initialize()
     {
-        UserConfigHome = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+        UserConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME")
+                         ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".config");
         // Only the managed environment changes, so native libraries such as PulseAudio's still
         // find the user's own configuration.
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", ConfigHome);
@@ -48,17 +50,30 @@ internal static class TestEnvironment
 
     /// <summary>
     /// A configuration folder of its own for a VoiceSync process, holding the given VoiceSync.conf.
-    /// PulseAudio's client finds its server through that folder, so its part is linked in.
+    /// PulseAudio's client finds its server and cookie through that folder, and refuses a link to
+    /// the user's part of it, so that part is copied, its links as links.
     /// </summary>
     public static string ProcessConfigHome(string config)
     {
         var home = Directory.CreateTempSubdirectory("voicesync-process-").FullName;
         var directory = Directory.CreateDirectory(Path.Combine(home, "Obvoto", "VoiceSync")).FullName;
         File.WriteAllText(Path.Combine(directory, "VoiceSync.conf"), config);
-        var pulse = Path.Combine(UserConfigHome ?? string.Empty, "pulse");
+        var pulse = Path.Combine(UserConfigHome, "pulse");
         if (Directory.Exists(pulse))
         {
-            Directory.CreateSymbolicLink(Path.Combine(home, "pulse"), pulse);
+            var copy = Directory.CreateDirectory(Path.Combine(home, "pulse")).FullName;
+            foreach (var entry in new DirectoryInfo(pulse).EnumerateFileSystemInfos())
+            {
+                var target = Path.Combine(copy, entry.Name);
+                if (entry.LinkTarget is { } link)
+                {
+                    File.CreateSymbolicLink(target, link);
+                }
+                else if (entry is FileInfo file)
+                {
+                    file.CopyTo(target);
+                }
+            }
         }
         return home;
     }
@@ -104,7 +119,9 @@ internal static class TestEnvironment
 
     public static void Run(string program, params string[] arguments)
     {
-        using var process = Process.Start(new ProcessStartInfo(program, arguments) { RedirectStandardError = true })!;
+        var startInfo = new ProcessStartInfo(program, arguments) { RedirectStandardError = true };
+        startInfo.Environment["XDG_CONFIG_HOME"] = UserConfigHome;
+        using var process = Process.Start(startInfo)!;
         process.WaitForExit();
         Assert.True(process.ExitCode == 0, $"{program} failed: {process.StandardError.ReadToEnd()}");
     }
