@@ -21,7 +21,7 @@ public class Hub(IList<string> script, Action<string> print, int visibleLineCoun
     /// </summary>
     public int FocalLine { get; private set; }
 
-    public IList<string> VisibleLines => script.Skip(FocalLine).Take(visibleLineCount).ToList();
+    private IList<string> VisibleLines => script.Skip(FocalLine).Take(visibleLineCount).ToList();
 
     public void Start(int port)
     {

@@ -28,7 +28,7 @@ public static class GgmlModelWriter
         return memory.ToArray();
     }
 
-    public static void Write(Stream output, int seed = 1, string tokenFormat = " w{0}")
+    private static void Write(Stream output, int seed, string tokenFormat)
     {
         var random = new Random(seed);
         using var writer = new BinaryWriter(output, System.Text.Encoding.UTF8, leaveOpen: true);
