@@ -51,7 +51,7 @@ public class FollowAlongTests
             await hub.Command("start");
             shown.WaitFor("VoiceSync state: Processing", seen);
             seen = shown.WaitFor("\"textControlCommand\":\"CurrentLine\"", seen);
-            shown.WaitFor("\"visibleLines\":[\"Good evening", seen - 1);
+            shown.WaitFor("\"visibleLines\":[\"Good evening", seen);
             var heard = voiceSync.Count;
             TestEnvironment.Run("paplay", "--device=mic", speech);
             // Three seconds of audio fill the buffer; every pass transcribes and matches.

@@ -159,22 +159,29 @@ internal sealed class Lines
     }
 
     /// <summary>
-    /// Waits for a line after the first <paramref name="from"/> lines and returns the count then.
+    /// Waits for a line after the first <paramref name="from"/> lines and returns the position just
+    /// after it, so a later wait looks only at what came after this line.
     /// </summary>
     public int WaitFor(string text, int from = 0, int seconds = 60)
     {
         var deadline = DateTime.UtcNow.AddSeconds(seconds);
         lock (lines)
         {
-            while (!lines.Skip(from).Any(line => line.Contains(text)))
+            while (true)
             {
+                var found = from <= lines.Count ? lines.FindIndex(from, line => line.Contains(text)) : -1;
+                if (found >= 0)
+                {
+                    return found + 1;
+                }
+
                 var left = deadline - DateTime.UtcNow;
-                if (left <= TimeSpan.Zero || !Monitor.Wait(lines, left) && DateTime.UtcNow >= deadline)
+                if (left <= TimeSpan.Zero)
                 {
                     Assert.Fail($"No line with \"{text}\" came within {seconds} s; got:\n{string.Join("\n", lines.TakeLast(40))}");
                 }
+                Monitor.Wait(lines, left);
             }
-            return lines.Count;
         }
     }
 }
