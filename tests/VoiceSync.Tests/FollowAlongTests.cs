@@ -85,4 +85,35 @@ public class FollowAlongTests
             }
         }
     }
+
+    [Fact]
+    public async Task Highlighting_goes_on_from_the_last_word_while_the_page_stays()
+    {
+        // Every token of this model is " evening", the second and the sixth word of the script.
+        var modelDirectory = Directory.CreateTempSubdirectory("voicesync-evening-").FullName;
+        File.WriteAllBytes(Path.Combine(modelDirectory, "ggml-base.bin"), ModelHost.GgmlModelWriter.Create(tokenFormat: " evening"));
+        var home = TestEnvironment.ProcessConfigHome($$"""{ "VoiceSyncModelDirectory": "{{modelDirectory}}" }""");
+        var shown = new Lines();
+        var hub = new Hub(Script, shown.Add);
+        hub.Start(HubPort);
+
+        using var process = TestEnvironment.StartVoiceSync(home, new Lines(), "-d", "CPU");
+        try
+        {
+            var seen = shown.WaitFor("VoiceSync state: Idle");
+            await hub.Command("load");
+            seen = shown.WaitFor("VoiceSync state: Ready", seen);
+            await hub.Command("start");
+            seen = shown.WaitFor("highlighted: Good evening", seen);
+
+            // The hub answers with the same lines, so the next "evening" is the sixth word, not the
+            // second again.
+            shown.WaitFor("highlighted: Good evening and welcome to the evening", seen, seconds: 20);
+        }
+        finally
+        {
+            hub.Stop();
+            process.Kill();
+        }
+    }
 }

@@ -206,7 +206,7 @@ public class VoiceSyncStateMachine : IVoiceSyncStateMachine
             
             // A different line list means the page moved, so token offsets from the matcher no
             // longer apply.
-            if (!  Equals(lines, Broker.FocalLine.VisibleLines))
+            if (!lines.SequenceEqual(Broker.FocalLine.VisibleLines))
             {
                 // reset matcher when there is a page up or page down
                 matcher.ResetContext();
