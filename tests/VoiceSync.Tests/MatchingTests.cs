@@ -116,4 +116,26 @@ public class BufferTests
         Assert.Equal([1, 2, 0, 0], buffer.ToBackPaddedArray(4, 0));
         Assert.Equal([1, 2], buffer.ToBackPaddedArray(1, 0));
     }
+
+    [Fact]
+    public async Task Padding_while_the_microphone_adds_takes_a_whole_copy()
+    {
+        var buffer = new ConcurrentQueueBuffer<float>(48000, NullLogger.Instance);
+        using var stop = new CancellationTokenSource();
+        var recording = Task.Run(() =>
+        {
+            while (!stop.IsCancellationRequested)
+            {
+                buffer.Add(new float[256]);
+            }
+        });
+
+        // Each pass copies the buffer as the state machine does, while the adds go on.
+        for (var i = 0; i < 1000; i++)
+        {
+            buffer.ToBackPaddedArray(17000, 0);
+        }
+        await stop.CancelAsync();
+        await recording;
+    }
 }

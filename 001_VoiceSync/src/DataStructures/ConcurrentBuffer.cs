@@ -65,23 +65,22 @@ public abstract class ConcurrentBuffer<T>
         }
     }
 
-    /// <summary>
-    /// Takes no lock, unlike ToArray, so Count and the contents can change between the two reads.
-    /// </summary>
     public T[] ToFrontPaddedArray(int minLength, T defaultValue)
     {
         // With minLength 5 and 3 items, two default values come first; if the buffer already holds
         // minLength or more, nothing is added.
-        var padCount = int.Max(0, minLength - Count());
+        var items = ToArray();
+        var padCount = int.Max(0, minLength - items.Length);
         return Enumerable.Repeat(defaultValue, padCount)
-            .Concat(ToArrayInternal())
+            .Concat(items)
             .ToArray();
     }
 
     public T[] ToBackPaddedArray(int minLength, T defaultValue)
     {
-        var padCount = int.Max(0, minLength - Count());
-        return ToArrayInternal()
+        var items = ToArray();
+        var padCount = int.Max(0, minLength - items.Length);
+        return items
             .Concat(Enumerable.Repeat(defaultValue, padCount))
             .ToArray();
     }
