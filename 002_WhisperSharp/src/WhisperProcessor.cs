@@ -102,8 +102,7 @@ namespace WhisperSharp
                 throw new WhisperStateException("Could not initialize State");
             }
 
-            // The state is freed inside the iterator after the last segment; if the caller stops
-            // enumerating early, that free never runs.
+            // The state is freed inside the iterator once the enumeration ends or is disposed.
             IEnumerable<string> result = new List<string>();
             try
             {
@@ -122,18 +121,24 @@ namespace WhisperSharp
 
         private IEnumerable<string> ProcessInternalWithState(IEnumerable<float> audioSamples, IntPtr state)
         {
-            // Runs only on the first MoveNext, because this method is an iterator.
-            this.TranscribeWithState(audioSamples, state);
-
-            int nSegments = Whisper.whisper_full_n_segments_from_state(state);
-            for (int i = 0; i < nSegments; i++)
+            try
             {
-                yield return Whisper
-                  .whisper_full_get_segment_text_from_state(state, i)
-                  .ToUtf8String();
-            }
+                // Runs only on the first MoveNext, because this method is an iterator.
+                this.TranscribeWithState(audioSamples, state);
 
-            Whisper.whisper_free_state(state);
+                int nSegments = Whisper.whisper_full_n_segments_from_state(state);
+                for (int i = 0; i < nSegments; i++)
+                {
+                    yield return Whisper
+                      .whisper_full_get_segment_text_from_state(state, i)
+                      .ToUtf8String();
+                }
+            }
+            finally
+            {
+                // Also runs when the caller stops enumerating early or the transcription throws.
+                Whisper.whisper_free_state(state);
+            }
         }
 
         private void TranscribeWithState(IEnumerable<float> audio, IntPtr state)

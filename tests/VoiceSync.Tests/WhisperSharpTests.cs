@@ -43,6 +43,15 @@ public class WhisperSharpTests
         var processor = await Processor(factory);
 
         Assert.Equal(processor.Process(Audio()).ToList(), processor.ProcessWithState(Audio()).ToList());
+
+        // Each state holds about 20 MB; one read only to its first segment is freed all the same.
+        var audio = Audio();
+        var before = Environment.WorkingSet;
+        for (var i = 0; i < 20; i++)
+        {
+            _ = processor.ProcessWithState(audio).First();
+        }
+        Assert.True(Environment.WorkingSet - before < 200_000_000);
     }
 
     [Fact]
