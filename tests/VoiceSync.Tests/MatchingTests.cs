@@ -102,6 +102,9 @@ public class BufferTests
         buffer.Add(8);
 
         Assert.Equal([4, 5, 6, 7, 8], buffer.ToArray());
+        // One add larger than the capacity keeps its own newest items.
+        buffer.Add(9, 10, 11, 12, 13, 14);
+        Assert.Equal([10, 11, 12, 13, 14], buffer.ToArray());
         Assert.Equal(1, logger.Entries.Count);
         Assert.True(logger.Entries.Contains("Buffer overflow"));
     }

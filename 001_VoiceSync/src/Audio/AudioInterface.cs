@@ -79,11 +79,11 @@ public class AudioInterface : IAudioInterface
     /// <exception cref="OperationCanceledException">We have been cancelled from outside</exception>
     private void ListenAndWait(Action<float[]> sampleCallback, CancellationToken cancellationToken)
     {
-        var audioInput = GetAudioInput();
-        
         // A new source each pass, because a cancelled source stays cancelled and would end every
-        // later wait at once.
+        // later wait at once; it is made before the microphone is read, so a change in between
+        // cancels this pass.
         ChangeMicrophoneTokenSource = new CancellationTokenSource();
+        var audioInput = GetAudioInput();
         // The wait ends on either a microphone change or an outside stop.
         using var cancellationTokenSource 
             = CancellationTokenSource.CreateLinkedTokenSource(ChangeMicrophoneTokenSource.Token, cancellationToken);

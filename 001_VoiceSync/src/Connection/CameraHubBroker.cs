@@ -41,7 +41,7 @@ public class CameraHubBroker : ICameraHubBroker
 
     /// <summary>
     /// Each read advances the counter, so every outgoing message gets a new id; the value is
-    /// returned after the lock is released.
+    /// returned while the lock is held.
     /// </summary>
     private int MessageCounter
     {
@@ -50,9 +50,8 @@ public class CameraHubBroker : ICameraHubBroker
             lock (this)
             {
                 _messageCounter++;
+                return _messageCounter;
             }
-
-            return _messageCounter;
         }
     }
 

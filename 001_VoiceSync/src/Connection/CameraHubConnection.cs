@@ -43,8 +43,12 @@ public class CameraHubConnection(ILogger<CameraHubConnection> logger) : ICameraH
             throw new CameraHubConnectionIssueException("Could not connect to camera hub.");
         }
 
-        // Only the first socket is used; any others that connected stay open and are not used.
+        // Only the first socket is used; any others that connected are disposed.
         ClientWebSocket = clients.First();
+        foreach (var unused in clients.Skip(1))
+        {
+            unused.Dispose();
+        }
     }
 
     private async Task<ClientWebSocket?> IsConnectedToCameraHub(Uri uri, CancellationToken ct)

@@ -90,22 +90,20 @@ public abstract class ConcurrentBuffer<T>
         lock (_lock)
         {
             var totalCount = Count() + items.Length;
-            // With capacity 10, 8 held and 4 added, the oldest 2 are removed first.
+            AddInternal(items);
+            // With capacity 10, 8 held and 4 added, the oldest 2 are removed after the add; an add
+            // larger than capacity keeps only its own newest items.
             if (totalCount > capacity)
             {
                 IsOverflowing = true;
 
                 var overflowCount = totalCount - capacity;
-                // If one add is larger than capacity, more items must be removed than the buffer
-                // holds, and Queue.Dequeue throws once it is empty.
                 RemoveFrontInternal(overflowCount);
             }
             else
             {
                 IsOverflowing = false;
             }
-
-            AddInternal(items);
         }
     }
 }

@@ -126,9 +126,8 @@ public static class VoiceSyncLogging
     {
         public void Format(LogEvent logEvent, TextWriter output)
         {
-            // The Z suffix is literal text, so a local-time offset is still printed as if it were
-            // UTC.
-            string timestamp = logEvent.Timestamp.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
+            // The time is turned into UTC, which the literal Z suffix marks.
+            string timestamp = logEvent.Timestamp.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
 
             string level = logEvent.Level switch
             {

@@ -174,10 +174,10 @@ public class VoiceSyncMatching (VoiceSyncConfig config, ILogger<VoiceSyncMatchin
                 var partTruth = partTruthList.JoinList(" ").Trim();
 
                 int score;
-                // With only short words TokenSortRatio is unreliable, so the window's first word
-                // is compared by plain ratio.
+                // With only short words TokenSortRatio is unreliable, so the window is compared by
+                // plain ratio.
                 if (partTruthList.All(token => token.Value.Length < 4)) {
-                    score = FuzzySharp.Fuzz.Ratio(partInput, partTruthList.First().ToString());
+                    score = FuzzySharp.Fuzz.Ratio(partInput, partTruth);
                 }
                 else
                 {

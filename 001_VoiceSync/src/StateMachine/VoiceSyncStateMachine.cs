@@ -126,34 +126,42 @@ public class VoiceSyncStateMachine : IVoiceSyncStateMachine
         LogMessages.LogStartRecording(Logger);
         // A separate token stops recording, so the mic is shut down in order after the loop rather
         // than by outer cancellation.
-        var micTokenSource = new CancellationTokenSource();
+        using var micTokenSource = new CancellationTokenSource();
         var recordTask = AudioInterface.RecordAsync(floats => Buffer.Add(floats), micTokenSource.Token);
 
-        // Matching needs the visible lines, so processing waits until the broker answers with the
-        // focal line.
-        await Broker.SendCurrentLineRequest();        
-        var handles = new[] { Broker.FocalLineChangedRequested, cancellationToken.WaitHandle };
-        WaitHandle.WaitAny(handles);
-        cancellationToken.ThrowIfCancellationRequested();
-        
-        var matcher = VoiceSyncConfigurator.GetService<IMatcher>();
-        
-        var exit = false;
-        while (!exit)
+        try
         {
-            try
+            // Matching needs the visible lines, so processing waits until the broker answers with
+            // the focal line.
+            await Broker.SendCurrentLineRequest();        
+            var handles = new[] { Broker.FocalLineChangedRequested, cancellationToken.WaitHandle };
+            WaitHandle.WaitAny(handles);
+            cancellationToken.ThrowIfCancellationRequested();
+        
+            var matcher = VoiceSyncConfigurator.GetService<IMatcher>();
+        
+            var exit = false;
+            while (!exit)
             {
-                await ProcessInput(transcriber, matcher, cancellationToken);                    
-            }
-            catch (OperationCanceledException)
-            {
-                // Both a stop request and outer cancellation end the loop here, so the mic is
-                // always stopped before leaving.
-                exit = true;
+                try
+                {
+                    await ProcessInput(transcriber, matcher, cancellationToken);                    
+                }
+                catch (OperationCanceledException)
+                {
+                    // Both a stop request and outer cancellation end the loop here, so the mic is
+                    // always stopped before leaving.
+                    exit = true;
+                }
             }
         }
-        await micTokenSource.CancelAsync();
-        await recordTask;            
+        finally
+        {
+            // Stops the mic on every way out, also when waiting for the lines is cancelled or a
+            // send fails.
+            await micTokenSource.CancelAsync();
+            await recordTask;
+        }
         await Broker.SendState(VoiceSyncState.Ready, Device.Cpu);
     }
     

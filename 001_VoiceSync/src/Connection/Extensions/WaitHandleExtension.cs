@@ -65,7 +65,7 @@ public static class WaitHandleExtension {
         }
 
         var tcs = new TaskCompletionSource<int>();
-        cancellationToken.Register(() => { tcs.TrySetCanceled(); }, false);
+        var ctr = cancellationToken.Register(() => { tcs.TrySetCanceled(); }, false);
 
         ThreadPool.QueueUserWorkItem((_) => {
             try {
@@ -73,6 +73,8 @@ public static class WaitHandleExtension {
                 tcs.TrySetResult(h);
             } catch (Exception e) {
                 tcs.TrySetException(e);
+            } finally {
+                ctr.Dispose();
             }
         });
 
