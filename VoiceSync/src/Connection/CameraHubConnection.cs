@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System.Net.WebSockets;
 using System.Text;
 using Microsoft.Extensions.Logging;
+using VoiceSync.Config;
 using VoiceSync.Connection.Exceptions;
 using VoiceSync.Interface;
 using VoiceSync.Logging;
@@ -18,14 +19,13 @@ public class CameraHubConnection(ILogger<CameraHubConnection> logger) : ICameraH
     /// </summary>
     public async Task ConnectToCameraHub(CancellationToken ct)
     {
-        List<int> ports = [..Enumerable.Range(0, 10)];
+        List<int> ports = [..Enumerable.Range(0, VoiceSyncConfig.CameraHubWebSocketPortRange)];
         ConcurrentQueue<ClientWebSocket> clients = [];
         await Parallel.ForEachAsync(ports, ct,
             async (portOffset, cancellationToken) =>
             {
-                const int startUdpPort = 1834;
-                var port = startUdpPort + portOffset;
-                Uri uri = new Uri($"{"ws://127.0.0.1:"}{port}");
+                var port = VoiceSyncConfig.CameraHubWebSocketPort + portOffset;
+                Uri uri = new Uri($"{VoiceSyncConfig.CameraHubWebSocketBaseUri}{port}");
                 logger.LogConnectingToCameraHub(uri.ToString());
                 ClientWebSocket? connected = await IsConnectedToCameraHub(uri, cancellationToken);
                 if (connected != null)

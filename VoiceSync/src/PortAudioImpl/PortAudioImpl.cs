@@ -119,7 +119,7 @@ public class PortAudioService : IAudioInputService, IDisposable
         
         // Mono float32 at 16000 Hz; a frames-per-buffer of 0 lets PortAudio choose the callback
         // block size.
-        var stream = new Stream(inputParams, null, 16_000, 0, StreamFlags.ClipOff,
+        var stream = new Stream(inputParams, null, VoiceSyncConfig.DefaultSampleRate, 0, StreamFlags.ClipOff,
             (IntPtr input, IntPtr output, uint frameCount, ref StreamCallbackTimeInfo timeInfo, StreamCallbackFlags statusFlags, IntPtr userData) =>
             {
                 // A fresh array per callback, so the consumer may keep it after the callback

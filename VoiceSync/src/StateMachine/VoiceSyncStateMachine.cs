@@ -23,9 +23,8 @@ public class VoiceSyncStateMachine : IVoiceSyncStateMachine
         AudioInterface = audioInterface;
         Logger = logger;
         this.config = config;
-        // The buffer holds up to 48000 samples, which at the 16 kHz recording rate is about three
-        // seconds of audio.
-        Buffer = new ConcurrentQueueBuffer<float>(48000, logger);
+        // The buffer holds the last three seconds of audio at the recording rate.
+        Buffer = new ConcurrentQueueBuffer<float>(VoiceSyncConfig.DefaultSampleRate * VoiceSyncConfig.DefaultBufferLengthInSeconds, logger);
         // Registered here so the broker can reach the same audio interface that Processing records
         // from.
         Broker.RegisterAudioInterface(audioInterface);
