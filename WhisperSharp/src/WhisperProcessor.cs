@@ -103,10 +103,9 @@ namespace WhisperSharp
             }
 
             // The state is freed inside the iterator once the enumeration ends or is disposed.
-            IEnumerable<string> result = new List<string>();
             try
             {
-                result = ProcessInternalWithState(audioSamples, state);
+                return ProcessInternalWithState(audioSamples, state);
             }
             catch
             {
@@ -115,8 +114,6 @@ namespace WhisperSharp
                 Whisper.whisper_free_state(state);
                 throw;
             }
-
-            return result;
         }
 
         private IEnumerable<string> ProcessInternalWithState(IEnumerable<float> audioSamples, IntPtr state)

@@ -32,8 +32,7 @@ public static class VoiceSyncLogging
     /// </summary>
     private static SupportedPlatform GetPlatform()
     {
-        var port = Environment.OSVersion.Platform;
-        return System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Windows)
+        return RuntimeInformation.IsOSPlatform(OSPlatform.Windows)
             ? SupportedPlatform.Windows
             : RuntimeInformation.IsOSPlatform(OSPlatform.OSX)
                 ? SupportedPlatform.MacOS

@@ -45,7 +45,7 @@ internal static class MatchingExtension
 
             // Tokens keep their character index within their own element, not within the joined
             // list.
-            tokens.AddRange(Tokenize(element).Select(token => token with { }));
+            tokens.AddRange(Tokenize(element));
         }
 
         return tokens;
@@ -86,8 +86,6 @@ internal static class MatchingExtension
 
 public class VoiceSyncMatching (VoiceSyncConfig config, ILogger<VoiceSyncMatching> logger) : IMatcher
 {
-    private VoiceSyncConfig config = config;
-    private ILogger<VoiceSyncMatching> logger = logger;
     /// <summary>
     /// Count of truth words already matched, so the next token match only looks past the last
     /// matched word.

@@ -12,22 +12,15 @@ public static class LibraryLoaderExtension
         Linux
     }
 
-    /// <summary>
-    /// Environment.OSVersion is read but not used for the decision.
-    /// </summary>
     internal static SupportedPlatform GetPlatform()
     {
-        var os = Environment.OSVersion;
-        SupportedPlatform platform =
-        RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ?
+        return RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ?
             SupportedPlatform.Windows :
         RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ?
             SupportedPlatform.MacOS:
         RuntimeInformation.IsOSPlatform(OSPlatform.Linux) ?
             SupportedPlatform.Linux :
         throw new PlatformNotSupportedException($"Unsupported OS platform, architecture: {RuntimeInformation.OSArchitecture}");
-
-        return platform;
     }
 
     internal static string GetPlatformSpecificLibraryName(this string libraryName) =>

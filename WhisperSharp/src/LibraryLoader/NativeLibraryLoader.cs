@@ -68,7 +68,7 @@ public class NativeLibraryLoader
             Path.GetDirectoryName(typeof(Native.Whisper).Assembly.Location),
             // Get the local path in .NET Core.
             Path.GetDirectoryName(Environment.GetCommandLineArgs()[0]),
-        }.Where(it => !string.IsNullOrEmpty(it)).Select(s => s);
+        }.Where(it => !string.IsNullOrEmpty(it));
         foreach (var s in paths)
         {
             var file = new FileInfo(Path.Combine(s, filename));

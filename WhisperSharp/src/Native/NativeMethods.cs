@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 using WhisperSharp.Ggml;
-using WhisperSharp.Native;
 using OpenVinoDevice = WhisperSharp.OpenVINO.OpenVinoDevice;
 
 namespace WhisperSharp.Native;

@@ -31,7 +31,7 @@ public record ScrollLinesRequestDto : BaseOutgoingParameterControlDto<TextContro
     /// The lines value is sent as the payload; its sign and range are passed through unchecked.
     /// </summary>
     public ScrollLinesRequestDto(int Id, int lines) : base(Id,
-        global::VoiceSync.Connection.DTO.Method.TextControl, new TextControlRequestDto<int>(Request.ScrollLines, lines))
+        Method.TextControl, new TextControlRequestDto<int>(Request.ScrollLines, lines))
     {
     }
 }
@@ -42,7 +42,7 @@ public record HighlightWordsRequestDto : BaseOutgoingParameterControlDto<TextCon
     /// The index is sent as the payload without a range check.
     /// </summary>
     public HighlightWordsRequestDto(int Id, int index) : base(Id, 
-        global::VoiceSync.Connection.DTO.Method.TextControl, new TextControlRequestDto<int>(Request.HighlightWords, index))
+        Method.TextControl, new TextControlRequestDto<int>(Request.HighlightWords, index))
     {
     }
 }

@@ -8,7 +8,7 @@ public record StateReportDto : BaseOutgoingParameterControlDto<StateChangeReques
     /// <summary>
     /// Sent under the StateReport method, which the converter writes as the readiness method name.
     /// </summary>
-    public StateReportDto(int Id, VoiceSyncState state, Device device) : base(Id, global::VoiceSync.Connection.DTO.Method.StateReport, new StateChangeRequest(state, device))
+    public StateReportDto(int Id, VoiceSyncState state, Device device) : base(Id, Method.StateReport, new StateChangeRequest(state, device))
     {
     }
 }
