@@ -55,10 +55,10 @@ public static class VoiceSyncConfigurator
     {
         var configPath = Path.Combine(VoiceSyncConfig.VoiceSyncDirectory, "VoiceSync.conf");
         
-        var d = new DirectoryInfo(VoiceSyncConfig.VoiceSyncDirectory);
-        if (!d.Exists)
+        var directory = new DirectoryInfo(VoiceSyncConfig.VoiceSyncDirectory);
+        if (!directory.Exists)
         {
-            d.Create();
+            directory.Create();
         }
         
         if (!File.Exists(configPath))

@@ -27,7 +27,7 @@ public class CameraHubConnection(ILogger<CameraHubConnection> logger) : ICameraH
                 var port = VoiceSyncConfig.CameraHubWebSocketPort + portOffset;
                 Uri uri = new Uri($"{VoiceSyncConfig.CameraHubWebSocketBaseUri}{port}");
                 logger.LogConnectingToCameraHub(uri.ToString());
-                ClientWebSocket? connected = await IsConnectedToCameraHub(uri, cancellationToken);
+                ClientWebSocket? connected = await TryConnectToCameraHub(uri, cancellationToken);
                 if (connected != null)
                 {
                     clients.Enqueue(connected);
@@ -51,7 +51,7 @@ public class CameraHubConnection(ILogger<CameraHubConnection> logger) : ICameraH
         }
     }
 
-    private async Task<ClientWebSocket?> IsConnectedToCameraHub(Uri uri, CancellationToken ct)
+    private async Task<ClientWebSocket?> TryConnectToCameraHub(Uri uri, CancellationToken ct)
     {
         ClientWebSocket? webSocket;
         try

@@ -40,9 +40,9 @@ public interface IAudioInputService : IDisposable
     /// <summary>
     /// Returns the AudioInput that matches to the given parameter
     /// </summary>
-    /// <param name="processingStateMicrophone">Device name to get the AudioInput from</param>
+    /// <param name="microphoneName">Device name to get the AudioInput from</param>
     /// <returns>First AudioInput matching the given device name</returns>
-    IAudioInput GetAudioInputForName(string processingStateMicrophone);
+    IAudioInput GetAudioInputForName(string microphoneName);
 
 
     /// <summary>

@@ -24,14 +24,14 @@ public interface IAudioInterface
     /// Records audio asynchronously.
     /// </summary>
     /// <param name="sampleCallback">Callback for sampled bytes</param>
-    /// <param name="cancellationTokens">Token to indicate abortion of task</param>
+    /// <param name="cancellationToken">Token to indicate abortion of task</param>
     /// <returns></returns>
-    Task RecordAsync(Action<float[]> sampleCallback, CancellationToken cancellationTokens);
+    Task RecordAsync(Action<float[]> sampleCallback, CancellationToken cancellationToken);
     
     /// <summary>
     /// Main function to record audio stream from the used microphone.
     /// </summary>
     /// <param name="sampleCallback">Callback for valid samples</param>
-    /// <param name="cancellationTokens">Token to indicate stopping from outside</param>
-    Task Record(Action<float[]> sampleCallback, CancellationToken cancellationTokens);
+    /// <param name="cancellationToken">Token to indicate stopping from outside</param>
+    Task Record(Action<float[]> sampleCallback, CancellationToken cancellationToken);
 }

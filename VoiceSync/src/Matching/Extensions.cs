@@ -114,12 +114,12 @@ public class VoiceSyncMatching (VoiceSyncConfig config, ILogger<VoiceSyncMatchin
         // tried on the rest.
         var result = this.GetTokenMatch(transcribed, truthLower.Take(2).ToList(), probabilityForLanguage);
         if (!result.IsMatch)
-            return this.HasLineMatch(transcribed, truthLower.Skip(2).ToList(), probabilityForLanguage).OffsetBy(2);
+            return this.GetLineMatch(transcribed, truthLower.Skip(2).ToList(), probabilityForLanguage).OffsetBy(2);
 
         return result;
     }
     
-    private MatchResult HasLineMatch(string input, IList<string> lines, ProbabilityThreshold threshold)
+    private MatchResult GetLineMatch(string input, IList<string> lines, ProbabilityThreshold threshold)
     {
         var idx = -1;
         var line = string.Empty;

@@ -11,12 +11,12 @@ public static class IntPtrExtension
     /// </summary>
     public static string ToUtf8String(this IntPtr source)
     {
-        var l = 0;
-        while (Marshal.ReadByte(source, l) != 0)
+        var length = 0;
+        while (Marshal.ReadByte(source, length) != 0)
         {
-            l++;
+            length++;
         }
-        var buf = new byte[l];
+        var buf = new byte[length];
         Marshal.Copy(source, buf, 0, buf.Length);
         return Encoding.UTF8.GetString(buf);
     }

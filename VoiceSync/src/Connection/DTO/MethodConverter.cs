@@ -10,8 +10,8 @@ public class MethodConverter : JsonConverter<Method>
     private const string FastForwardMethod = "fastForwardPrompterChapter";
     private const string StateChangeMethod = "prompterAIOperatorModelChange";
     private const string ReadingLineChangedMethod = "prompterReadingLineChanged";
-    private const string ProcessingChanged = "prompterAIOperatorScrolling";
-    private const string SetMicrophone = "prompterAIOperatorSetMicrophone";
+    private const string ProcessingChangeMethod = "prompterAIOperatorScrolling";
+    private const string SetMicrophoneMethod = "prompterAIOperatorSetMicrophone";
     /// <summary>
     /// Unknown or missing method names become Method.Invalid instead of throwing, so unrecognized
     /// messages can be filtered out by the caller.
@@ -25,8 +25,8 @@ public class MethodConverter : JsonConverter<Method>
             FastForwardMethod => Method.FastForward,
             StateChangeMethod => Method.StateChange,
             ReadingLineChangedMethod => Method.ReadingLineChange,
-            ProcessingChanged => Method.ProcessingChange,
-            SetMicrophone => Method.SetMicrophone,
+            ProcessingChangeMethod => Method.ProcessingChange,
+            SetMicrophoneMethod => Method.SetMicrophone,
             _ => Method.Invalid
         };
     }

@@ -4,7 +4,7 @@ using System.Text.Json.Serialization;
 namespace VoiceSync.Connection.DTO; 
 
 /// <summary>
-/// Outgoing message; responseType says how to read the free-form payload.
+/// Incoming message; responseType says how to read the free-form payload.
 /// </summary>
 public record ReadingLineChangedDto(
     [property: JsonPropertyName("responseType")]
